@@ -55,9 +55,9 @@ namespace DockMLibrary
         public System.Configuration.Configuration GetConfiguration()
         {
             Assembly callingAssembly = Assembly.GetCallingAssembly();
-            Uri uri = new Uri(Path.GetDirectoryName(callingAssembly.CodeBase));
+            Uri uri = new Uri(callingAssembly.CodeBase);
             System.Configuration.ExeConfigurationFileMap map = new System.Configuration.ExeConfigurationFileMap();
-            map.ExeConfigFilename = Path.Combine(uri.LocalPath, callingAssembly.GetName().Name + ".dll.config");
+            map.ExeConfigFilename = Path.Combine(Path.GetDirectoryName(uri.LocalPath), callingAssembly.GetName().Name + ".dll.config");
             return ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
         }
 
