@@ -171,26 +171,24 @@ namespace DockMLibrary
             outObj.Totwht = dr["TOTWHT"].ToString().TrimEnd();
             outObj.Totskd = dr["TOTSKD"].ToString().TrimEnd();
             outObj.Loadflag = dr["LOADFLAG"].ToString().TrimEnd();
-            // Chkcomp is set from CHKCOMP here, and each optional column read below overwrites it
-            // in turn. If all four are present, HDOCKOUTT's value is the one returned.
             outObj.Chkcomp = dr["CHKCOMP"].ToString().TrimEnd();
 
             // Each try covers a column that may be absent from the row. A missing column leaves
-            // the previous Chkcomp value in place.
+            // its field null.
             try {
-                outObj.Chkcomp = dr["HDOCKIN"].ToString().TrimEnd(); 
+                outObj.Hdockin = dr["HDOCKIN"].ToString().TrimEnd(); 
             } catch { }
 
             try {
-                outObj.Chkcomp = dr["HDOCKTM"].ToString().TrimEnd(); 
+                outObj.Hdocktm = dr["HDOCKTM"].ToString().TrimEnd(); 
             } catch { }
 
             try {
-                outObj.Chkcomp = dr["HDOCKOUT"].ToString().TrimEnd(); 
+                outObj.Hdockout = dr["HDOCKOUT"].ToString().TrimEnd(); 
             } catch { }
 
             try {
-                outObj.Chkcomp = dr["HDOCKOUTT"].ToString().TrimEnd(); 
+                outObj.Hdockoutt = dr["HDOCKOUTT"].ToString().TrimEnd(); 
             } catch { }
             return outObj;
         }//GetHeader()

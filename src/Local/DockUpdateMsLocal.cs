@@ -38,6 +38,10 @@ namespace DockMLibrary.Local
                     {
                         list.Add(obj);
                     }
+                    else if (this.lastRecord(s, obj))
+                    {
+                        list[list.IndexOf(s)] = obj;
+                    }
                 }
             }
 
