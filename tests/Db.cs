@@ -55,6 +55,46 @@ namespace DockMLibrary.Tests
             Exec(Brims, "INSERT INTO dbo.Asset VALUES (?, ?, ?, ?, ?, ?)", "A" + phone, "D" + phone, "DockApp", phone, pin ?? "", "BB" + phone);
             Exec(Brims, "INSERT INTO dbo.Department VALUES (?, ?)", "D" + phone, custId);
             Exec(Brims, "INSERT INTO dbo.Customer VALUES (?, ?, ?)", custId, as400, "1");
+            foreach (string table in new[] { "DataDockMulti", "SaveDockMulti", "SaveDockSql", "SaveDockLocal" })
+                Exec(Mobile, "DELETE FROM dbo." + table + " WHERE TelNo=?", phone);
+        }
+
+        /// <summary>
+        /// AS400 rows of one control number, made anew: its header, the door it stands at, and
+        /// details given as "pro:type".
+        /// </summary>
+        public static void Load(string ctrl, string unit, string trip, string flag, string door, params string[] details)
+        {
+            Exec(As400, "DELETE FROM PRODCTLIBR.CROSSDOCKH WHERE CRHCTRL=?", ctrl);
+            Exec(As400, "DELETE FROM PRODCTLIBR.CROSSDOCKR WHERE CRCTRL=?", ctrl);
+            Exec(As400, "DELETE FROM PRODCTLIBR.CROSSDOCKD WHERE CRDCTRL=?", ctrl);
+            Exec(As400, "DELETE FROM PRODCTLIBR.CROSSDOCKE WHERE CDECRTL=?", ctrl);
+            Exec(As400, "INSERT INTO PRODCTLIBR.CROSSDOCKH VALUES (?, 'TOR', ?, ?, '20261213', 'DRV', '20261213', '0800', '1', ?, '5', '90', '1', ?, 'N', 'IN', 'TM', 'OUT', 'OUTT')", ctrl, unit, trip, door, flag);
+            Exec(As400, "INSERT INTO PRODCTLIBR.CROSSDOCKR VALUES (?, ?, 'MTL', 'TOR', ?, '0', '0')", ctrl, unit, door);
+            foreach (string d in details)
+                Exec(As400, "INSERT INTO PRODCTLIBR.CROSSDOCKD VALUES (?, 'TOR', 'MTL', ?, ?, '20261213', ?, 'ACME', '2', '40', ?, '', '0', '0', '')", ctrl, unit, trip, d.Split(':')[0], d.Split(':')[1]);
+        }
+
+        public static void Except(string ctrl, string pro, string code)
+        {
+            Exec(As400, "INSERT INTO PRODCTLIBR.CROSSDOCKE VALUES (?, ?, 'U1', 'L', ?, '0', '1', '5', 'JOE', '20261213', '0900', 'DEV')", ctrl, pro, code);
+        }
+
+        /// <summary>
+        /// The rows of a MinovioMobile table left for a phone, waiting a while for those that a
+        /// thread writes.
+        /// </summary>
+        public static DataTable Trail(string table, string phone, int atLeast = 0)
+        {
+            DataTable dt = null;
+            for (int i = 0; i < 50; i++)
+            {
+                dt = Rows(Mobile, "SELECT * FROM dbo." + table + " WHERE TelNo=?", phone);
+                if (dt.Rows.Count >= atLeast)
+                    break;
+                System.Threading.Thread.Sleep(100);
+            }
+            return dt;
         }
 
         public static List<string> Column(DataTable dt, string name)
