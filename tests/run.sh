@@ -8,7 +8,8 @@ export PGHOSTADDR=127.0.0.1 MONO_IOMAP=all
 packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
 rm -f tests/results.xml
 set +e
-mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/DockMLibrary.Tests.dll -noshadow -xml tests/results.xml
+# The working folder is the output folder, where libgdiplus writes the uploaded images.
+(cd tests/bin/Debug/net48 && mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" DockMLibrary.Tests.dll -noshadow -xml ../../../results.xml)
 code=$?
 set -e
 passed=$(grep -o 'passed="[0-9]*"' tests/results.xml | head -1 | tr -dc 0-9)
