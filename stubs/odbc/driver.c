@@ -79,22 +79,24 @@ static SQLWCHAR *rewrite(const SQLWCHAR *in, SQLINTEGER len)
     return out;
 }
 
-SQLRETURN SQL_API SQLExecDirectW(SQLHSTMT stmt, SQLWCHAR *text, SQLINTEGER len)
+/* psqlodbc's own call, given the rewritten text. */
+static SQLRETURN statement(const char *name, SQLHSTMT stmt, SQLWCHAR *text, SQLINTEGER len)
 {
-    SQLRETURN (*real)(SQLHSTMT, SQLWCHAR *, SQLINTEGER) = psqlodbc("SQLExecDirectW");
+    SQLRETURN (*real)(SQLHSTMT, SQLWCHAR *, SQLINTEGER) = psqlodbc(name);
     SQLWCHAR *sql = rewrite(text, length(text, len));
     SQLRETURN rc = real(stmt, sql, SQL_NTS);
     free(sql);
     return rc;
 }
 
+SQLRETURN SQL_API SQLExecDirectW(SQLHSTMT stmt, SQLWCHAR *text, SQLINTEGER len)
+{
+    return statement("SQLExecDirectW", stmt, text, len);
+}
+
 SQLRETURN SQL_API SQLPrepareW(SQLHSTMT stmt, SQLWCHAR *text, SQLINTEGER len)
 {
-    SQLRETURN (*real)(SQLHSTMT, SQLWCHAR *, SQLINTEGER) = psqlodbc("SQLPrepareW");
-    SQLWCHAR *sql = rewrite(text, length(text, len));
-    SQLRETURN rc = real(stmt, sql, SQL_NTS);
-    free(sql);
-    return rc;
+    return statement("SQLPrepareW", stmt, text, len);
 }
 
 SQLRETURN SQL_API SQLDriverConnectW(SQLHDBC dbc, SQLHWND window, SQLWCHAR *in, SQLSMALLINT len,
