@@ -40,7 +40,7 @@ namespace DockMLibrary.Tests
 
         static List<string> Methods(string table, string phone)
         {
-            return Db.Column(Db.Trail(table, phone), "Method").Select(m => m.Trim()).ToList();
+            return Db.Column(Db.Trail(table, phone), "Method");
         }
 
         [Fact]

@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
-using DockMLibrary.MultiPartData;
 using Encryption.Keys;
 using Xunit;
 

@@ -13,7 +13,6 @@ namespace DockMLibrary.Tests
         public LocalTests()
         {
             Db.Device(Phone, "3");
-            Db.Exec(Db.Mobile, "DELETE FROM dbo.SaveDockLocal WHERE Customer=? AND Unit=?", "3", "U400");
         }
 
         static void Event(string guid, string method, string pro, DateTime at)
