@@ -124,8 +124,6 @@ namespace DockMLibrary
 
     internal class DataProMs
     {
-        public const string db_frims = "Driver={SQL Server};Server=frims-data.example;Database=Brims;UID=sa;PWD=<password>;";
-
         private static string Quote(string value)
         {
             return value == null ? null : value.Replace("'", "''");
@@ -135,7 +133,6 @@ namespace DockMLibrary
         {
             string errorMessage = null;
             dt = null;
-            ConfigData.FRIMS_CON = db_frims;
             string str2 = cellno;
             string str3 = cellno;
             if (cellno.Length == 10)
@@ -266,7 +263,7 @@ namespace DockMLibrary
                 try
                 {
                     command = new OdbcCommand(sql, conn);
-                    string dateTime = DateTime.Now.ToString("yyyyyMMdd hh:mm:ss");
+                    string dateTime = DateTime.Now.ToString("yyyyMMdd HH:mm:ss");
                     command.Parameters.Add(new OdbcParameter("@pDateStamp", dateTime));
                     OdbcParameter item = new OdbcParameter();
                     item.ParameterName = "@pBatchNo";
@@ -445,7 +442,6 @@ namespace DockMLibrary
         {
             string errorMessage = null;
             dt = null;
-            ConfigData.FRIMS_CON = db_frims;
             string data = cellno;
             string str = cellno;
             if (cellno.Length == 10)
@@ -709,7 +705,7 @@ namespace DockMLibrary
                     Log.WriteLog(sql);
                     Log.WriteLog("Error: ");
                     Log.WriteLog(ex.Message);
-                    str = "Error for AS400 Database Get Data Operation.";
+                    return "Error for AS400 Database Get Data Operation.";
                 }
                 command = null;
                 OdbcDataReader reader = null;

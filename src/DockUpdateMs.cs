@@ -9,7 +9,7 @@ namespace DockMLibrary
     class DockUpdateMs
     {
 
-        private const string connstrm = "Driver={SQL Server};Server=dock-db.example;DATABASE=MinovioMobile;UID=sa;PWD=<password>"; 
+        private static string connstrm { get { return ConfigData.MOBIL_CON; } }
 
         /// <summary>
         /// Writes one row of audit data to SaveDockSqlPro. Returns null on success or a fixed

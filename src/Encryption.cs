@@ -73,12 +73,12 @@ namespace DockMLibrary
                 list.Add(inp);
             }
 
-            foreach (string s in list)
+            for (int i = 0; i < list.Count; i++)
             {
-                if (outData.Length > 0)
+                if (i > 0)
                     outData += ";";
 
-                outData += s;
+                outData += list[i];
             }
 
             return outData;

@@ -45,7 +45,7 @@ namespace DockMLibrary
             string fileName = GetLogFileName(ref mErr);
             if (mErr != null)
                 return mErr;
-            Write(fileName, message);
+            mErr = Write(fileName, message);
             return mErr;
 
         }//WriteLog()
@@ -96,8 +96,8 @@ namespace DockMLibrary
             }
             catch (Exception ex)
             {
-                // Failures are caught and returned as a message, never thrown. WriteLog does not
-                // pass this value back to its caller.
+                // Failures are caught and returned as a message, never thrown. WriteLog passes
+                // this value back to its caller.
                 mErr = ex.Message;
             }
             finally

@@ -769,7 +769,6 @@ namespace DockMLibrary
         public string UploadDocImg(string str1, string str2, string str3, string str4)
         {
             string _Err = null;
-            ConfigData.FRIMS_CON = "Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;";
             UploadImage image = new UploadImage(str1, str2, str3, str4);
             _Err = image.Upload();
             return _Err;        
@@ -778,7 +777,6 @@ namespace DockMLibrary
         public string UploadDocImg2(string str1, string str2, string str3, string str4)
         {
             string _Err = null;
-            ConfigData.FRIMS_CON = "Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;";
             UploadImage2 image = new UploadImage2(str1, str2, str3, str4);
             _Err = image.Upload();
             return _Err;

@@ -45,6 +45,9 @@ namespace DockMLibrary
             }
             catch (Exception err)
             {
+                // Forget the folders, so the next call makes the missing ones again.
+                BWS = BWS_SERVR = BWS_SERVR_DOC_C = null;
+                Log.WriteLog(err.Message);
             }
             return List;
         }
@@ -62,11 +65,12 @@ namespace DockMLibrary
         private List<string> GetHardDisks()
         {
             SelectQuery query = new SelectQuery("select * from win32_logicaldisk where DriveType=3"); // 2 means searching floppy(A,B), 3 means searching all hard   
-            ManagementObjectSearcher search = new ManagementObjectSearcher(query);
             List<String> list = new List<String>();
-            foreach (ManagementObject mo in search.Get())
+            using (ManagementObjectSearcher search = new ManagementObjectSearcher(query))
+            using (ManagementObjectCollection disks = search.Get())
+            foreach (ManagementObject mo in disks)
             {
-                list.Add(mo["DeviceID"].ToString());
+                using (mo) list.Add(mo["DeviceID"].ToString());
             }
             return list;
         } 

@@ -118,6 +118,10 @@ namespace DockMLibrary
             Log.WriteLog("Check Uploaded Image info process start.");
             err = mDataProMs.GetData(ConfigData.FRIMS_CON, sqlNo, out dtNo);
             Log.WriteLog("Check Uploaded Image info process end.");
+            if (err != null)
+            {
+                return MSG_DATA_CHECK_ERR;
+            }
             if (dtNo != null && dtNo.Rows.Count > 0)
             {
                 cntNo = dtNo.Rows.Count + 1;
@@ -143,7 +147,7 @@ namespace DockMLibrary
 
         private String GetInsertImgAsFileSql(String assetId, String strFn, int type, String note, int no)
         {
-            String[] resNote = note.Split(';');
+            String[] resNote = note.Split(new char[] { ';' }, 2);
             String note1 = "";
             String note2 = "";
             if (resNote.Length == 1)
@@ -206,9 +210,9 @@ namespace DockMLibrary
                 Log.WriteLog("Base64 Decode start.");
                 byte[] bytes = Convert.FromBase64String(ImgIn);
                 Log.WriteLog("Base64 Decode end");
-                MemoryStream mStream = new MemoryStream(bytes);
-                System.Drawing.Bitmap img = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(mStream);
-                img.Save(strFn, System.Drawing.Imaging.ImageFormat.Jpeg);
+                using (MemoryStream mStream = new MemoryStream(bytes))
+                using (System.Drawing.Bitmap img = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(mStream))
+                    img.Save(strFn, System.Drawing.Imaging.ImageFormat.Jpeg);
 
             }
             catch (Exception ex)
@@ -263,7 +267,7 @@ namespace DockMLibrary
 
         private string GetCheckUploadedDataSql(String assetId, int type, String note)
         {
-            String[] resNote = note.Split(';');
+            String[] resNote = note.Split(new char[] { ';' }, 2);
             String note1 = "";
             String note2 = "";
             if (resNote.Length == 1)

@@ -82,7 +82,7 @@ namespace DockMLibrary
             {
                 Directory.CreateDirectory(mPath);
                 DirectorySecurity dSecurity = Directory.GetAccessControl(mPath);
-                dSecurity.AddAccessRule(new FileSystemAccessRule("Everyone", 
+                dSecurity.AddAccessRule(new FileSystemAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().Name, 
                     FileSystemRights.FullControl, AccessControlType.Allow));
                 Directory.SetAccessControl(mPath, dSecurity);
             }

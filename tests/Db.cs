@@ -12,6 +12,12 @@ namespace DockMLibrary.Tests
     /// </summary>
     static class Db
     {
+        // The settings load once, as at the service's start.
+        static Db()
+        {
+            ConfigData.GetConfigData();
+        }
+
         public const string Brims = "Driver={SQL Server};Server=frims-data.example;Database=Brims;UID=sa;PWD=<password>";
         public const string Mobile = "Driver={SQL Server};Server=dock-db.example;Database=MinovioMobile;UID=sa;PWD=<password>";
         public const string As400 = "Driver={iSeries Access ODBC Driver};Server=as400.example;Database=AS400;UID=sa;PWD=<password>";

@@ -96,13 +96,18 @@ namespace DockMLibrary.Tests
         }
 
         [Fact]
-        public void UploadDocCaptureInfoSavesTheFilePart()
+        public void UploadDocCaptureInfoSavesTheFilePartAndCountsRepeats()
         {
-            Result r = new MultiPartDataPro().UploadDocCaptureInfo(Body("data=" + Token(Phone + ",c"), "type=23", "unit=U502", "note=seal"));
-            Assert.Equal("OK", r.Title);
-            Assert.Equal("Doc Capture Info Upload is finished.", r.Detail[0]);
-            DataRow row = Captures().Rows.Cast<DataRow>().Single();
-            Assert.Equal(new[] { "23", "U502", "seal" }, new[] { row["DC_Type"], row["DC_Unit"], row["DC_Note"] });
+            for (int i = 0; i < 3; i++)
+            {
+                Result r = new MultiPartDataPro().UploadDocCaptureInfo(Body("data=" + Token(Phone + ",c"), "type=23", "unit=U502", "note=seal"));
+                Assert.Equal("OK", r.Title);
+                Assert.Equal("Doc Capture Info Upload is finished.", r.Detail[0]);
+            }
+            DataTable dt = Captures();
+            Assert.Equal(new[] { "seal", "seal 2", "seal 3" }, Db.Column(dt, "DC_Note").OrderBy(s => s));
+            DataRow row = dt.Rows[0];
+            Assert.Equal(new[] { "23", "U502" }, new[] { row["DC_Type"], row["DC_Unit"] });
             AssertSaved(row);
         }
 

@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 namespace DockMLibrary.Tests
@@ -11,6 +12,14 @@ namespace DockMLibrary.Tests
             Assert.Equal("Driver={SQL Server};Server=dock-db.example;Database=MinovioMobile;UID=sa;PWD=<password>", ConfigData.MOBIL_CON);
             Assert.Equal("Driver={SQL Server};Server=frims-data.example;Database=Brims;UID=sa;PWD=<password>", ConfigData.FRIMS_CON);
             Assert.Equal("Driver={iSeries Access ODBC Driver};Server=as400.example;Database=AS400;UID=sa;PWD=<password>", ConfigData.AS400_CON);
+        }
+
+        [Fact]
+        public void AnUnreadablePieceOfASettingKeepsItsPlace()
+        {
+            object encryption = Activator.CreateInstance(typeof(ConfigData).Assembly.GetType("DockMLibrary.Encryption"), true);
+            string pieces = "unreadable;" + new Encryption.Keys.Key().Encryption(512, "Database=Brims");
+            Assert.Equal(";Database=Brims", encryption.GetType().GetMethod("DeMixData").Invoke(encryption, new object[] { pieces }));
         }
 
         [Fact]

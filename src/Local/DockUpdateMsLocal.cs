@@ -9,7 +9,7 @@ namespace DockMLibrary.Local
 {
     class DockUpdateMsLocal
     {
-        private const string connstrm = "Driver={SQL Server};Server=dbserver.example;DATABASE=MinovioMobile;UID=sa;PWD=<password>";
+        private static string connstrm { get { return ConfigData.MOBIL_CON; } }
         
         public string GetDockPro(DockLocalObject dl_obj, out List<DockLocalObject> list)
         {

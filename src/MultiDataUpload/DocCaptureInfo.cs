@@ -146,6 +146,8 @@ namespace DockMLibrary.MultiDataUpload
             Log.WriteLog("Check Uploaded Image info process start.");
             strResult = mDataProMs.GetData(ConfigData.FRIMS_CON, strSQLChk, out dTable);
             Log.WriteLog("Check Uploaded Image info process end.");
+            if (strResult != null)
+                return MSG_DATA_CHECK_ERR;
 
             if(dTable != null && dTable.Rows.Count > 0)
             {
@@ -236,10 +238,9 @@ namespace DockMLibrary.MultiDataUpload
 
                 strFn = strPath + "\\" + assetId + "_" + strFileNm + ".jpg";
                 
-                MemoryStream ms = new MemoryStream(bytes);
-
-                Bitmap bitmap = (Bitmap)Image.FromStream(ms);
-                bitmap.Save(strFn, ImageFormat.Jpeg);
+                using (MemoryStream ms = new MemoryStream(bytes))
+                using (Bitmap bitmap = (Bitmap)Image.FromStream(ms))
+                    bitmap.Save(strFn, ImageFormat.Jpeg);
             }
             catch (Exception e)
             {
@@ -308,7 +309,7 @@ namespace DockMLibrary.MultiDataUpload
             sB.Append(EscapeSql(type));
             sB.Append("' AND DC_Note LIKE '");
             sB.Append(EscapeSql(note));
-            sB.Append("' AND DC_Unit='");
+            sB.Append("%' AND DC_Unit='");
             sB.Append(EscapeSql(unit));
             sB.Append("'");
 

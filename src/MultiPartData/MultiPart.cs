@@ -62,7 +62,8 @@ namespace DockMLibrary.MultiPartData
                 string strName = str.Substring(contentDisp.Length);
 
                 string[] strSubs = strName.Split(';');
-                filePara.FileName = strSubs[2].Split('=')[1].Replace("\"", "");
+                if (strSubs.Length > 2)
+                    filePara.FileName = strSubs[2].Split('=')[1].Replace("\"", "");
                 str = GetFilePara2(stream, boundary, filePara);
             }
 
@@ -102,7 +103,8 @@ namespace DockMLibrary.MultiPartData
                 string strName = str.Substring(contentDisp.Length);
 
                 string[] strSubs = strName.Split(';');
-                filePara.FileName = strSubs[2].Split('=')[1].Replace("\"", "");
+                if (strSubs.Length > 2)
+                    filePara.FileName = strSubs[2].Split('=')[1].Replace("\"", "");
             }
             
             str = GetFilePara2(stream, boundary, filePara);
