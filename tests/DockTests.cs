@@ -13,7 +13,6 @@ namespace DockMLibrary.Tests
 
         public DockTests()
         {
-            ConfigData.GetConfigData();
             Db.Device(Phone, "3");
         }
 

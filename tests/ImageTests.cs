@@ -17,7 +17,6 @@ namespace DockMLibrary.Tests
 
         public ImageTests()
         {
-            ConfigData.GetConfigData();
             Db.Device(Phone, "3", Db.As400, Pin);
             Db.Exec(Db.Brims, "DELETE FROM dbo.DocCapture WHERE Asset_ID=?", "A" + Phone);
         }
