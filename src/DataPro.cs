@@ -12,7 +12,7 @@ namespace DockMLibrary
     class DataPro
     {
         //
-        // Convert Data.SetTable to JSON Format String Done!
+        // Convert DataTable to JSON Format String
         public string GetString(DataTable dt) {
             // Each row becomes a dictionary keyed by column name, so the JSON is an array of
             // objects in row order. An empty table serializes to "[]".
@@ -35,7 +35,7 @@ namespace DockMLibrary
         }//String GetString(dt)
 
         //
-        // HDR-5 HeaderDoorInfo use 'trm and door' to get OPTIME. 
+        // HeaderDoorInfo use 'trm and door' to get OPTIME. 
         //
         public HdrDoorInfoObject GetHdrDoorInfoObj(string data) {
             JavaScriptSerializer jss = new JavaScriptSerializer();
@@ -45,7 +45,7 @@ namespace DockMLibrary
         }//GetHdrDoorInfoObj()
 
         //
-        // HDR-6 HeaderDoorInfo use 'trm and unit' to get door 
+        // HeaderDoorInfo use 'trm and unit' to get door 
         //
         public HdrUnitToDoorObject GetHdrUnitToDoorObj(string data) {
             JavaScriptSerializer jss = new JavaScriptSerializer();
@@ -54,7 +54,7 @@ namespace DockMLibrary
         }//GetHdrUnitToDoorObj()
 
         //
-        // HDR-7 HeaderDoorInfo use 'trm unit and trip' to get Header Object 
+        // HeaderDoorInfo use 'trm unit and trip' to get Header Object 
         //
         public HdrTripInfoObject GetHdrTripInfoObj(string data) {
             JavaScriptSerializer jss = new JavaScriptSerializer();
@@ -63,7 +63,7 @@ namespace DockMLibrary
         }//GetHdrTripInfoObj()
 
         //
-        // Convert JSON format Header String to DockHeaderObject Done!
+        // Convert JSON format Header String to DockHeaderObject
         //
         public DockHeaderObject GetHeaderObj(string data) {
             JavaScriptSerializer jss = new JavaScriptSerializer();
@@ -73,7 +73,7 @@ namespace DockMLibrary
 
 
         //
-        // Convert JSON format Detail String to DockDetailObject Done!
+        // Convert JSON format Detail String to DockDetailObject
         //
         public DockDetailObject GetDetailObj(string data) {
             JavaScriptSerializer jss = new JavaScriptSerializer();
@@ -83,7 +83,7 @@ namespace DockMLibrary
 
 
         //
-        // Convert JSON format Exception String to DockExceptObject Done!
+        // Convert JSON format Exception String to DockExceptObject
         // 
         public DockExceptObject GetExceptObj(string data) {
             JavaScriptSerializer jss = new JavaScriptSerializer();
@@ -104,7 +104,7 @@ namespace DockMLibrary
 
 
         //
-        // HDR-8 Convert DockDetailObject to JSON Format String 
+        // Convert DockDetailObject to JSON Format String 
         //
         public string GetDetailString(DockDetailObject obj) {
             JavaScriptSerializer jss = new JavaScriptSerializer();
@@ -114,7 +114,7 @@ namespace DockMLibrary
 
 
         //
-        // HDR-9 Convert DockExceptObject to JSON Format String 
+        // Convert DockExceptObject to JSON Format String 
         //
         public string GetExceptString(DockExceptObject obj) {
             JavaScriptSerializer jss = new JavaScriptSerializer();
@@ -134,7 +134,7 @@ namespace DockMLibrary
 
 
         //
-        // Get Header List Done!
+        // Get Header List
         // 
         public List<DockHeaderObject> GetHeaders(DataTable dt) {
             // Both a null table and a table with no rows return null rather than an empty list, so
@@ -151,7 +151,7 @@ namespace DockMLibrary
 
 
         //
-        // Get Header Obj Done!
+        // Get Header Obj
         //
         public DockHeaderObject GetHeader(DataRow dr) {
             DockHeaderObject outObj = new DockHeaderObject();
@@ -235,7 +235,7 @@ namespace DockMLibrary
 
 
         // 
-        // Get Door Obj Done!
+        // Get Door Obj
         // 
         public DockDoorObject GetDoor(DataRow dr) {
             DockDoorObject outData = new DockDoorObject();
@@ -247,7 +247,7 @@ namespace DockMLibrary
 
 
         // 
-        // Get Exception Obj Done!
+        // Get Exception Obj
         // 
         public DockExceptObject GetExcept(DataRow dr) {
             DockExceptObject outData = new DockExceptObject();
@@ -268,7 +268,7 @@ namespace DockMLibrary
 
 
         //
-        // U1 Get the user string encode
+        // Get the user string encode
         //
         public string GetUserString(BasicUserInfo obj) {
             JavaScriptSerializer jss = new JavaScriptSerializer();
@@ -277,9 +277,9 @@ namespace DockMLibrary
         }//GetUserString()
     }//class DataPro
     /// <summary>
-    /// Request body for HDR-5, read from JSON by GetHdrDoorInfoObj.
+    /// Request body with a terminal and a door, read from JSON by GetHdrDoorInfoObj.
     /// </summary>
-    class HdrDoorInfoObject {   //HDR-5
+    class HdrDoorInfoObject {
         public string Trm;
         public string Door;
         public HdrDoorInfoObject() {
@@ -288,9 +288,9 @@ namespace DockMLibrary
         }
     }//HdrdoorInfoObject
     /// <summary>
-    /// Request body for HDR-7, read by GetHdrTripInfoObj.
+    /// Request body with a terminal, a unit and a trip, read by GetHdrTripInfoObj.
     /// </summary>
-    class HdrTripInfoObject { //HDR-7
+    class HdrTripInfoObject {
         public string Trm;
         public string Unit;
         public string Trip;
@@ -301,9 +301,9 @@ namespace DockMLibrary
         }
     }//HdrTripInfoObject
     /// <summary>
-    /// Request body for HDR-6, read by GetHdrUnitToDoorObj.
+    /// Request body with a terminal and a unit, read by GetHdrUnitToDoorObj.
     /// </summary>
-    class HdrUnitToDoorObject { //HDR-6
+    class HdrUnitToDoorObject {
         public string Trm;
         public string Unit;
         public HdrUnitToDoorObject() {
