@@ -847,8 +847,8 @@ namespace DockMLibrary
                 if ((dt != null) && (dt.Rows.Count > 0))
                 {
                     DataPro pro = new DataPro();
-                    DockExceptObject excpetObj = pro.GetExcept(dt.Rows[0]);
-                    outData = pro.GetExceptString(excpetObj);
+                    DockExceptObject exceptObj = pro.GetExcept(dt.Rows[0]);
+                    outData = pro.GetExceptString(exceptObj);
                 }
                 else
                 {

@@ -256,13 +256,13 @@ namespace DockMLibrary
                 obj.Crdtime = "0";
 
             string user = obj.Crduser;
-            // Users longer than 10 characters are cut to their first 10 before RepalceSpecial
+            // Users longer than 10 characters are cut to their first 10 before ReplaceSpecial
             // runs. For example, "warehouse01" becomes "warehouse0".
             if (user.Length > 10)
             {
                 user = user.Substring(0, 10);
             }
-            user = RepalceSpecial(user);
+            user = ReplaceSpecial(user);
 
             string sql = "UPDATE PRODCTLIBR.CROSSDOCKD SET CRDUSER='" + SqlText(user) + "', CRDDATE='" + SqlText(obj.Crddate) + "', CRDTIME='" + SqlText(obj.Crdtime) + "', CRDEVICE='" + SqlText(obj.Crdevice) + "' WHERE CRDCTRL='" + SqlText(obj.Crdctrl) + "' AND PHPRO#='" + SqlText(obj.PhproNo) + "' AND PUHPUU='" + SqlText(obj.Puhpuu) + "'";
 
@@ -296,7 +296,7 @@ namespace DockMLibrary
             {
                 user = user.Substring(0, 10);
             }
-            user = RepalceSpecial(user);
+            user = ReplaceSpecial(user);
 
             if (string.IsNullOrEmpty(obj.Crddate))
                 obj.Crddate = "0";
@@ -316,7 +316,7 @@ namespace DockMLibrary
             {
                 user = user.Substring(0, 10);
             }
-            user = RepalceSpecial(user);
+            user = ReplaceSpecial(user);
 
             string sql = "INSERT INTO PRODCTLIBR.CROSSDOCKE (CDECRTL,CDEPRO,CDEUNIT,CDELOD,CDEXCOD,CDESKID,CDEPCS,CDEWGT,CDEUSER,CDEDATE,CDETIME,CDEVICE) VALUES ('" + SqlText(obj.Cdecrtl) + "','" + SqlText(obj.Cdepro) + "','" + SqlText(obj.Cdeunit) + "','" + SqlText(obj.Cdelod) + "','" + SqlText(obj.Cdexcod) + "','" + SqlText(obj.Cdeskid) + "','" + SqlText(obj.Cdepcs) + "','" + SqlText(obj.Cdewgt) + "','" + SqlText(user) + "','" + SqlText(obj.Cdedate) + "','" + SqlText(obj.Cdetime) + "','" + SqlText(obj.Cdevice) + "')";
 
@@ -331,7 +331,7 @@ namespace DockMLibrary
             {
                 user = user.Substring(0, 10);
             }
-            user = RepalceSpecial(user);
+            user = ReplaceSpecial(user);
 
             string sql = "UPDATE PRODCTLIBR.CROSSDOCKE SET CDEUNIT='" + SqlText(obj.Cdeunit) + "', CDELOD='" + SqlText(obj.Cdelod) + "', CDEXCOD='" + SqlText(obj.Cdexcod) + "', CDESKID='" + SqlText(obj.Cdeskid) + "', CDEPCS='" + SqlText(obj.Cdepcs) + "', CDEWGT='" + SqlText(obj.Cdewgt) + "', CDEUSER='" + SqlText(user) + "', CDEDATE='" + SqlText(obj.Cdedate) + "', CDETIME='" + SqlText(obj.Cdetime) + "', CDEVICE='" + SqlText(obj.Cdevice) + "' WHERE CDECRTL='" + SqlText(obj.Cdecrtl) + "' AND CDEPRO='" + SqlText(obj.Cdepro) + "'";
 
@@ -370,7 +370,7 @@ namespace DockMLibrary
             {
                 user = user.Substring(0, 10);
             }
-            user = RepalceSpecial(user);
+            user = ReplaceSpecial(user);
 
             string sql = "INSERT INTO PRODCTLIBR.CROSSDOCKD (CRDCTRL,PUHTRM,CDDTRM,PUHPUU,PUHTRP,PUHDAT,PHPRO#,OPTNDR,PHTPCS,PHTWGT,CRDTYPE,CRDUSER,CRDDATE,CRDTIME,CRDEVICE) VALUES ('" + SqlText(obj.Crdctrl) + "','" + SqlText(obj.Puhtrm) + "','" + SqlText(obj.Cddtrm) + "','" + SqlText(obj.Puhpuu) + "','" + SqlText(obj.Puhtrp) + "','" + SqlText(obj.Puhdat) + "','" + SqlText(obj.PhproNo) + "','" + SqlText(obj.Optndr) + "','" + SqlText(obj.Phtpcs) + "','" + SqlText(obj.Phtwgt) + "','" + SqlText(obj.Crdtype) + "','" + SqlText(user) + "','" + SqlText(obj.Crddate) + "','" + SqlText(obj.Crdtime) + "','" + SqlText(obj.Crdevice) + "')";
 
@@ -456,7 +456,7 @@ namespace DockMLibrary
         /// instead of removing the character. For example, "J#1" becomes "999", while "JD1" is
         /// returned unchanged. Null input throws.
         /// </summary>
-        private static string RepalceSpecial(string input)
+        private static string ReplaceSpecial(string input)
         {
             string[] chars = { "!", "@", "#", "$", "%", "^", "&", "*", "(", ")" };
 

@@ -77,10 +77,10 @@ namespace DockMLibrary
 
         /// <summary>
         /// Same pattern as SaveDockSqlPro, but it adds a Customer column of 20 characters, allows
-        /// 500 characters of data and has no DataType. The "custmoer" parameter is bound to
+        /// 500 characters of data and has no DataType. The "customer" parameter is bound to
         /// Customer.
         /// </summary>
-        public static string SaveDockMultiPro(string custmoer, string cellno, string ctrl, string prono, string method, string data)
+        public static string SaveDockMultiPro(string customer, string cellno, string ctrl, string prono, string method, string data)
         {
             string error = null;
 
@@ -108,7 +108,7 @@ namespace DockMLibrary
                     // parameters are positional.
                     command = new OdbcCommand("INSERT INTO MinovioMobile.dbo.SaveDockMulti (Customer, TelNo, CtrlNo, ProNo, Method, Data, AddDate, AddTime) VALUES (?, ?, ?, ?, ?, ?, ?, ?)", dbConn);
 
-                    command.Parameters.Add("@Customer", OdbcType.NChar, 20).Value = custmoer;
+                    command.Parameters.Add("@Customer", OdbcType.NChar, 20).Value = customer;
                     command.Parameters.Add("@TelNo", OdbcType.NChar, 16).Value = cellno;
                     command.Parameters.Add("@CtrlNo", OdbcType.NChar, 8).Value = ctrl;
                     command.Parameters.Add("@ProNo", OdbcType.NChar, 10).Value = prono;
@@ -138,7 +138,7 @@ namespace DockMLibrary
         /// <summary>
         /// Same shape as SaveDockMultiPro, but it targets the DataDockMulti table.
         /// </summary>
-        public static string DataDockMultiPro(string custmoer, string cellno, string ctrl, string prono, string method, string data)
+        public static string DataDockMultiPro(string customer, string cellno, string ctrl, string prono, string method, string data)
         {
             string error = null;
 
@@ -164,7 +164,7 @@ namespace DockMLibrary
                     string time_s = dt.ToString("HHmmss");
                     command = new OdbcCommand("INSERT INTO MinovioMobile.dbo.DataDockMulti (Customer, TelNo, CtrlNo, ProNo, Method, Data, AddDate, AddTime) VALUES (?, ?, ?, ?, ?, ?, ?, ?)", dbConn);
 
-                    command.Parameters.Add("@Customer", OdbcType.NChar, 20).Value = custmoer;
+                    command.Parameters.Add("@Customer", OdbcType.NChar, 20).Value = customer;
                     command.Parameters.Add("@TelNo", OdbcType.NChar, 16).Value = cellno;
                     command.Parameters.Add("@CtrlNo", OdbcType.NChar, 8).Value = ctrl;
                     command.Parameters.Add("@ProNo", OdbcType.NChar, 10).Value = prono;
