@@ -704,32 +704,32 @@ namespace DockMLibrary
             return GetResult(_Err, strOut);
         }
 
-        public Result UploadDocImage(string str1, string str2, string str3, string str4)
+        public Result UploadDocImage(string token, string checksum, string note, string base64Image)
         {
             string _Err = null;
             List<string> strOut = null;
-            UploadImage image = new UploadImage(str1, str2, str3, str4);
+            UploadImage image = new UploadImage(token, checksum, note, base64Image);
             _Err = image.Upload();
             return GetResult(_Err, strOut);
 
         }
 
-        public Result UploadDocImage2(string str1, string str2, string str3, string str4)
+        public Result UploadDocImage2(string token, string checksum, string note, string base64Image)
         {
             string _Err = null;
             List<string> strOut = null;
-            UploadImage2 image = new UploadImage2(str1, str2, str3, str4);
+            UploadImage2 image = new UploadImage2(token, checksum, note, base64Image);
             _Err = image.Upload();
             return GetResult(_Err, strOut);
         }
 
-        public Result GetExceptionInfo(string cellno, string str1, string str2)
+        public Result GetExceptionInfo(string cellno, string ctrl, string prono)
         {
             string _Err = null;
             string strOut = null;
             try
             {
-                if (String.IsNullOrEmpty(str1) || String.IsNullOrEmpty(str2))
+                if (String.IsNullOrEmpty(ctrl) || String.IsNullOrEmpty(prono))
                 {
                     _Err = "Input Data is null or empty.";
                     return GetResult(_Err, strOut);
@@ -739,9 +739,9 @@ namespace DockMLibrary
                 if (result != null) return result;
                 if (userObj.Cust_ID == "3" || userObj.Cust_ID == "20" || userObj.Cust_ID == "39")
                 {
-                    DockUpdateMs.DataDockMultiPro(userObj.Cust_ID, cellno, str1, str2, "GetExceptionInfo", "");
+                    DockUpdateMs.DataDockMultiPro(userObj.Cust_ID, cellno, ctrl, prono, "GetExceptionInfo", "");
                     DockLoadData loadData = new DockLoadData();
-                    _Err = loadData.GetExcept(str1, str2, out strOut);
+                    _Err = loadData.GetExcept(ctrl, prono, out strOut);
                 }
                 else
                 {
@@ -766,18 +766,18 @@ namespace DockMLibrary
             return r;
         }
 
-        public string UploadDocImg(string str1, string str2, string str3, string str4)
+        public string UploadDocImg(string token, string checksum, string note, string base64Image)
         {
             string _Err = null;
-            UploadImage image = new UploadImage(str1, str2, str3, str4);
+            UploadImage image = new UploadImage(token, checksum, note, base64Image);
             _Err = image.Upload();
             return _Err;        
         }
 
-        public string UploadDocImg2(string str1, string str2, string str3, string str4)
+        public string UploadDocImg2(string token, string checksum, string note, string base64Image)
         {
             string _Err = null;
-            UploadImage2 image = new UploadImage2(str1, str2, str3, str4);
+            UploadImage2 image = new UploadImage2(token, checksum, note, base64Image);
             _Err = image.Upload();
             return _Err;
         }

@@ -14,10 +14,10 @@ namespace DockMLibrary
         public const string MSG_DATA_SAVE_ERR = "Save data error!";
         private DataProMs mDataProMs;
 
-        private String str1;
-        private String str2;
-        private String str3;
-        private String str4;
+        private String token;
+        private String checksum;
+        private String note;
+        private String base64Image;
 
         private String strPin;
         private String assetId;
@@ -26,13 +26,13 @@ namespace DockMLibrary
         private String errmsg;
 
 
-        public UploadImage(String str1, String str2, String str3, String str4)
+        public UploadImage(String token, String checksum, String note, String base64Image)
         {
             mDataProMs = new DataProMs();
-            this.str1 = str1;
-            this.str2 = str2;
-            this.str3 = str3;
-            this.str4 = str4;
+            this.token = token;
+            this.checksum = checksum;
+            this.note = note;
+            this.base64Image = base64Image;
         }
 
         public String Upload()
@@ -48,7 +48,7 @@ namespace DockMLibrary
             else
             {
                 Log.WriteLog("Check Data OK.");
-                err = SaveDockData(str3, str4);
+                err = SaveDockData(note, base64Image);
                 Log.WriteLog("Image Upload Process end");
                 return err;
             }
@@ -57,7 +57,7 @@ namespace DockMLibrary
         private String CheckData()
         {
             Key key = new Key();
-            String decryption = key.Decryption(256, str1);
+            String decryption = key.Decryption(256, token);
             if (decryption.IndexOf(",") == -1)
             {
                 return MSG_DATA_NO_CORRECT;
@@ -67,7 +67,7 @@ namespace DockMLibrary
             {
                 return MSG_DATA_NO_CORRECT;
             }
-            if (!CheckSum(strs[1], str2))
+            if (!CheckSum(strs[1], checksum))
             {
                 return MSG_DATA_NO_CORRECT;
             }
