@@ -82,37 +82,37 @@ namespace DockMLibrary
             {
                 Config config = new Config();
                 System.Configuration.Configuration cfg = config.GetConfiguration();
-                string name = config.GetConnectionStrings(cfg, "MINOVIO");
-                string str3 = config.GetConnectionStrings(cfg, "FRIMS");
-                string str4 = config.GetConnectionStrings(cfg, "AS402");
-                string str5 = config.GetAppSettings(cfg, "CUSER");
-                string str6 = config.GetAppSettings(cfg, "CPSWD");
-                string str7 = config.GetAppSettings(cfg, "FUSER");
-                string str8 = config.GetAppSettings(cfg, "FPSWD");
-                string str9 = config.GetAppSettings(cfg, "AUSER");
-                string str10 = config.GetAppSettings(cfg, "APSWD");
+                string minovioCon = config.GetConnectionStrings(cfg, "MINOVIO");
+                string frimsCon = config.GetConnectionStrings(cfg, "FRIMS");
+                string as400Con = config.GetConnectionStrings(cfg, "AS402");
+                string minovioUser = config.GetAppSettings(cfg, "CUSER");
+                string minovioPswd = config.GetAppSettings(cfg, "CPSWD");
+                string frimsUser = config.GetAppSettings(cfg, "FUSER");
+                string frimsPswd = config.GetAppSettings(cfg, "FPSWD");
+                string as400User = config.GetAppSettings(cfg, "AUSER");
+                string as400Pswd = config.GetAppSettings(cfg, "APSWD");
                 Encryption encryption = new Encryption();
-                StringBuilder builder = new StringBuilder(6);
-                builder.Append(encryption.DeMixData(name));
-                builder.Append(";");
-                builder.Append(encryption.Dedata(str5));
-                builder.Append(";");
-                builder.Append(encryption.Dedata(str6));
-                MOBIL_CON = builder.ToString();
-                StringBuilder builder2 = new StringBuilder(5);
-                builder2.Append(encryption.DeMixData(str3));
-                builder2.Append(";");
-                builder2.Append(encryption.Dedata(str7));
-                builder2.Append(";");
-                builder2.Append(encryption.Dedata(str8));
-                FRIMS_CON = builder2.ToString();
-                StringBuilder builder3 = new StringBuilder(5);
-                builder3.Append(encryption.DeMixData(str4));
-                builder3.Append(";");
-                builder3.Append(encryption.Dedata(str9));
-                builder3.Append(";");
-                builder3.Append(encryption.Dedata(str10));
-                AS400_CON = builder3.ToString();
+                StringBuilder minovioBuilder = new StringBuilder(6);
+                minovioBuilder.Append(encryption.DeMixData(minovioCon));
+                minovioBuilder.Append(";");
+                minovioBuilder.Append(encryption.Dedata(minovioUser));
+                minovioBuilder.Append(";");
+                minovioBuilder.Append(encryption.Dedata(minovioPswd));
+                MOBIL_CON = minovioBuilder.ToString();
+                StringBuilder frimsBuilder = new StringBuilder(5);
+                frimsBuilder.Append(encryption.DeMixData(frimsCon));
+                frimsBuilder.Append(";");
+                frimsBuilder.Append(encryption.Dedata(frimsUser));
+                frimsBuilder.Append(";");
+                frimsBuilder.Append(encryption.Dedata(frimsPswd));
+                FRIMS_CON = frimsBuilder.ToString();
+                StringBuilder as400Builder = new StringBuilder(5);
+                as400Builder.Append(encryption.DeMixData(as400Con));
+                as400Builder.Append(";");
+                as400Builder.Append(encryption.Dedata(as400User));
+                as400Builder.Append(";");
+                as400Builder.Append(encryption.Dedata(as400Pswd));
+                AS400_CON = as400Builder.ToString();
             }
             catch (Exception exception)
             {
@@ -133,17 +133,17 @@ namespace DockMLibrary
         {
             string errorMessage = null;
             dt = null;
-            string str2 = cellno;
-            string str3 = cellno;
+            string phone10 = cellno;
+            string phone11 = cellno;
             if (cellno.Length == 10)
             {
-                str3 = "1" + cellno;
+                phone11 = "1" + cellno;
             }
             else if (cellno.Length == 11)
             {
-                str2 = cellno.Substring(1);
+                phone10 = cellno.Substring(1);
             }
-            string sql = "SELECT * FROM Brims.dbo.Asset WHERE Asset_Phone='" + Quote(str2) + "' OR Asset_Phone='" + Quote(str3) + "'";
+            string sql = "SELECT * FROM Brims.dbo.Asset WHERE Asset_Phone='" + Quote(phone10) + "' OR Asset_Phone='" + Quote(phone11) + "'";
             errorMessage = this.GetData(ConfigData.FRIMS_CON, sql, out dt);
             return errorMessage;
         }
@@ -315,15 +315,15 @@ namespace DockMLibrary
                 try
                 {
                     DateTime now = DateTime.Now;
-                    string str2 = now.ToString("yyyyMMdd");
-                    string str3 = now.ToString("HHmmss");
+                    string addDate = now.ToString("yyyyMMdd");
+                    string addTime = now.ToString("HHmmss");
                     command = new OdbcCommand("INSERT INTO MinovioMobile.dbo.SaveDockSql (TelNo, CtrlNo, DataType, Data, AddDate, AddTime) VALUES (?, ?, ?, ?, ?, ?)", conn);
                     command.Parameters.Add("@TelNo", OdbcType.NChar, 0x10).Value = cellno;
                     command.Parameters.Add("@CtrlNo", OdbcType.NChar, 8).Value = ctrl;
                     command.Parameters.Add("@DataType", OdbcType.NChar, 1).Value = type;
                     command.Parameters.Add("@Data", OdbcType.NChar, 400).Value = data;
-                    command.Parameters.Add("@AddDate", OdbcType.NChar, 8).Value = str2;
-                    command.Parameters.Add("@AddTime", OdbcType.NChar, 6).Value = str3;
+                    command.Parameters.Add("@AddDate", OdbcType.NChar, 8).Value = addDate;
+                    command.Parameters.Add("@AddTime", OdbcType.NChar, 6).Value = addTime;
                     command.ExecuteNonQuery();
                 }
                 catch (Exception ex)
@@ -364,15 +364,15 @@ namespace DockMLibrary
                 try
                 {
                     DateTime now = DateTime.Now;
-                    string str2 = now.ToString("yyyyMMdd");
-                    string str3 = now.ToString("HHmmss");
+                    string addDate = now.ToString("yyyyMMdd");
+                    string addTime = now.ToString("HHmmss");
                     command = new OdbcCommand("INSERT INTO MinovioMobile.dbo.SaveDockErr (TelNo, CtrlNo, DataType, Data, AddDate, AddTime) VALUES (?, ?, ?, ?, ?, ?)", conn);
                     command.Parameters.Add("@TelNo", OdbcType.NChar, 0x10).Value = cellno;
                     command.Parameters.Add("@CtrlNo", OdbcType.NChar, 8).Value = ctrl;
                     command.Parameters.Add("@DataType", OdbcType.NChar, 1).Value = type;
                     command.Parameters.Add("@Data", OdbcType.NChar, 400).Value = data;
-                    command.Parameters.Add("@AddDate", OdbcType.NChar, 8).Value = str2;
-                    command.Parameters.Add("@AddTime", OdbcType.NChar, 6).Value = str3;
+                    command.Parameters.Add("@AddDate", OdbcType.NChar, 8).Value = addDate;
+                    command.Parameters.Add("@AddTime", OdbcType.NChar, 6).Value = addTime;
                     command.ExecuteNonQuery();
                 }
                 catch (Exception ex)
@@ -442,17 +442,17 @@ namespace DockMLibrary
         {
             string errorMessage = null;
             dt = null;
-            string data = cellno;
-            string str = cellno;
+            string phone10 = cellno;
+            string phone11 = cellno;
             if (cellno.Length == 10)
             {
-                str = "1" + cellno;
+                phone11 = "1" + cellno;
             }
             else if (cellno.Length == 11)
             {
-                data = cellno.Substring(1);
+                phone10 = cellno.Substring(1);
             }
-            string sql = "SELECT A.Asset_ID, A.Dept_ID, B.Cust_ID, A.Asset_AppName, A.Asset_Phone, C.Cust_As_Cstr,C.Cust_Cd_Mode FROM Brims.dbo.Asset AS A LEFT JOIN Brims.dbo.Department AS B ON A.Dept_ID=B.Dept_ID LEFT JOIN Brims.dbo.Customer AS C ON C.Cust_ID=B.Cust_ID WHERE A.Asset_Phone='" + Quote(data) + "' OR A.Asset_Phone='" + Quote(str) + "'";
+            string sql = "SELECT A.Asset_ID, A.Dept_ID, B.Cust_ID, A.Asset_AppName, A.Asset_Phone, C.Cust_As_Cstr,C.Cust_Cd_Mode FROM Brims.dbo.Asset AS A LEFT JOIN Brims.dbo.Department AS B ON A.Dept_ID=B.Dept_ID LEFT JOIN Brims.dbo.Customer AS C ON C.Cust_ID=B.Cust_ID WHERE A.Asset_Phone='" + Quote(phone10) + "' OR A.Asset_Phone='" + Quote(phone11) + "'";
             errorMessage = this.GetData(ConfigData.FRIMS_CON, sql, out dt);
             return errorMessage;
         }
@@ -539,89 +539,89 @@ namespace DockMLibrary
 
         public string GetLoadHeader(string cellno, string ctrl, string unit, string destrm, out string data)
         {
-            string str = null;
+            string errorMessage = null;
             data = null;
             string sql = this.GetLoadHeaderSql(ctrl, unit);
             DataTable dt = null;
-            str = this.GetData(ConfigData.AS400_CON, sql, out dt);
-            if (str == null)
+            errorMessage = this.GetData(ConfigData.AS400_CON, sql, out dt);
+            if (errorMessage == null)
             {
-                DockHeaderObject obj2;
-                str = this.HeaderDataPro(cellno, dt, out obj2);
-                if (str == null)
+                DockHeaderObject header;
+                errorMessage = this.HeaderDataPro(cellno, dt, out header);
+                if (errorMessage == null)
                 {
                     DataPro pro = new DataPro();
-                    obj2.Crdes = destrm;
-                    data = pro.GetHeaderString(obj2);
+                    header.Crdes = destrm;
+                    data = pro.GetHeaderString(header);
                 }
             }
             else
             {
-                str = "Error for getting header info.";
+                errorMessage = "Error for getting header info.";
             }
-            return str;
+            return errorMessage;
         }
 
         public string GetLoadDetail(string cellno, DockHeaderObject obj, out List<string> outData)
         {
-            string str = null;
+            string errorMessage = null;
             outData = null;
             string sql = this.GetDetailSql(obj);
             DataTable dt = null;
-            str = this.GetData(ConfigData.AS400_CON, sql, out dt);
-            if (str == null)
+            errorMessage = this.GetData(ConfigData.AS400_CON, sql, out dt);
+            if (errorMessage == null)
             {
                 List<DockDetailObject> list = this.DetailDataPro(dt);
                 if ((list != null) && (list.Count > 0))
                 {
                     outData = new List<string>();
                     DataPro pro = new DataPro();
-                    foreach (DockDetailObject obj2 in list)
+                    foreach (DockDetailObject detail in list)
                     {
-                        string str3 = pro.GetDetailString(obj2);
-                        outData.Add(str3);
+                        string detailString = pro.GetDetailString(detail);
+                        outData.Add(detailString);
                     }
                 }
             }
             else
             {
-                str = "Error for getting detail info.";
+                errorMessage = "Error for getting detail info.";
             }
-            return str;
+            return errorMessage;
         }
 
         public string GetUnloadHeader(string cellno, string trm, string unit, string trip, out string data)
         {
-            string str = null;
+            string errorMessage = null;
             data = null;
             string sql = this.GetUnloadHeaderSql(trm, unit, trip);
             DataTable dt = null;
-            str = this.GetData(ConfigData.AS400_CON, sql, out dt);
-            if (str == null)
+            errorMessage = this.GetData(ConfigData.AS400_CON, sql, out dt);
+            if (errorMessage == null)
             {
-                DockHeaderObject obj2;
-                str = this.HeaderDataPro(cellno, dt, out obj2);
-                if (str == null)
+                DockHeaderObject header;
+                errorMessage = this.HeaderDataPro(cellno, dt, out header);
+                if (errorMessage == null)
                 {
                     DataPro pro = new DataPro();
-                    data = pro.GetHeaderString(obj2);
+                    data = pro.GetHeaderString(header);
                 }
             }
             else
             {
-                str = "Error for getting header info.";
+                errorMessage = "Error for getting header info.";
             }
-            return str;
+            return errorMessage;
         }
 
         public string GetDoorInfo(string cellno, string trm, string data, out DockDoorObject outObj)
         {
-            string str = null;
+            string errorMessage = null;
             outObj = null;
             string sql = this.GetDoorInfoSql(trm, data);
             DataTable dt = null;
-            str = this.GetData(ConfigData.AS400_CON, sql, out dt);
-            if (str == null)
+            errorMessage = this.GetData(ConfigData.AS400_CON, sql, out dt);
+            if (errorMessage == null)
             {
                 if ((dt != null) && (dt.Rows.Count > 0))
                 {
@@ -630,24 +630,24 @@ namespace DockMLibrary
                 }
                 else
                 {
-                    str = "Cannot find door info by door number.";
+                    errorMessage = "Cannot find door info by door number.";
                 }
             }
             else
             {
-                str = "Error for getting door info.";
+                errorMessage = "Error for getting door info.";
             }
-            return str;
+            return errorMessage;
         }
 
         public string GetDoorInfo(string cellno, string trm, string data, out string outData)
         {
-            string str = null;
+            string errorMessage = null;
             outData = null;
             string sql = this.GetDoorInfoSql(trm, data);
             DataTable dt = null;
-            str = this.GetData(ConfigData.AS400_CON, sql, out dt);
-            if (str == null)
+            errorMessage = this.GetData(ConfigData.AS400_CON, sql, out dt);
+            if (errorMessage == null)
             {
                 if ((dt != null) && (dt.Rows.Count > 0))
                 {
@@ -657,14 +657,14 @@ namespace DockMLibrary
                 }
                 else
                 {
-                    str = "Cannot find door info by door number.";
+                    errorMessage = "Cannot find door info by door number.";
                 }
             }
             else
             {
-                str = "Error for getting door info.";
+                errorMessage = "Error for getting door info.";
             }
-            return str;
+            return errorMessage;
         }
 
         public string GetDoorInfoSql(string trm, string door)
@@ -689,7 +689,7 @@ namespace DockMLibrary
 
         public string GetData(string connString, string sql, out DataTable dt)
         {
-            string str = null;
+            string errorMessage = null;
             dt = null;
             using (OdbcConnection conn = new OdbcConnection(connString))
             {
@@ -720,7 +720,7 @@ namespace DockMLibrary
                 {
                     Log.WriteLog("AS400 Database Get Operation Error.");
                     Log.WriteLog("SQL: " + sql);
-                    str = ex.Message;
+                    errorMessage = ex.Message;
                 }
                 finally
                 {
@@ -734,12 +734,12 @@ namespace DockMLibrary
                     }
                 }
             }
-            return str;
+            return errorMessage;
         }
 
         private string HeaderDataPro(string cellno, DataTable dt, out DockHeaderObject obj)
         {
-            string str = null;
+            string errorMessage = null;
             obj = null;
             if ((dt != null) && (dt.Rows.Count > 0))
             {
@@ -748,9 +748,9 @@ namespace DockMLibrary
             }
             else
             {
-                str = "Unit # is not existing in system.";
+                errorMessage = "Unit # is not existing in system.";
             }
-            return str;
+            return errorMessage;
         }
 
         private List<DockDetailObject> DetailDataPro(DataTable dt)
@@ -766,7 +766,7 @@ namespace DockMLibrary
 
         private string GetJsonData(DataTable dt, out string data)
         {
-            string str = null;
+            string errorMessage = null;
             data = null;
             try
             {
@@ -775,19 +775,19 @@ namespace DockMLibrary
             }
             catch (Exception ex)
             {
-                str = ex.Message;
+                errorMessage = ex.Message;
             }
-            return str;
+            return errorMessage;
         }
 
         public string GetDoorInfoByUd(string cellno, string trm, string unit, out DockDoorObject outObj)
         {
-            string str = null;
+            string errorMessage = null;
             outObj = null;
             string sql = this.GetDoorInfoByUdSql(trm, unit);
             DataTable dt = null;
-            str = this.GetData(ConfigData.AS400_CON, sql, out dt);
-            if (str == null)
+            errorMessage = this.GetData(ConfigData.AS400_CON, sql, out dt);
+            if (errorMessage == null)
             {
                 if ((dt != null) && (dt.Rows.Count > 0))
                 {
@@ -796,14 +796,14 @@ namespace DockMLibrary
                 }
                 else
                 {
-                    str = "Cannot find door info by door number.";
+                    errorMessage = "Cannot find door info by door number.";
                 }
             }
             else
             {
-                str = "Error for getting door info.";
+                errorMessage = "Error for getting door info.";
             }
-            return str;
+            return errorMessage;
         }
 
         public string GetDoorInfoByUdSql(string trm, string unit)
@@ -825,10 +825,10 @@ namespace DockMLibrary
                 {
                     outData = new List<string>();
                     DataPro pro = new DataPro();
-                    foreach (DockDetailObject obj2 in list)
+                    foreach (DockDetailObject detail in list)
                     {
-                        string str3 = pro.GetDetailString(obj2);
-                        outData.Add(str3);
+                        string detailString = pro.GetDetailString(detail);
+                        outData.Add(detailString);
                     }
                 }
             }
@@ -969,15 +969,15 @@ namespace DockMLibrary
                 try
                 {
                     DateTime now = DateTime.Now;
-                    string str2 = now.ToString("yyyyMMdd");
-                    string str3 = now.ToString("HHmmss");
+                    string addDate = now.ToString("yyyyMMdd");
+                    string addTime = now.ToString("HHmmss");
                     command = new OdbcCommand("INSERT INTO MinovioMobile.dbo.SaveDockData (TelNo, Batch, DataType, Data, AddDate, AddTime) VALUES (?, ?, ?, ?, ?, ?)", conn);
                     command.Parameters.Add("@TelNo", OdbcType.NChar, 0x10).Value = this.cellno;
                     command.Parameters.Add("@Batch", OdbcType.NChar, 8).Value = this.batch;
                     command.Parameters.Add("@DataType", OdbcType.NChar, 1).Value = this.type;
                     command.Parameters.Add("@Data", OdbcType.NChar, 400).Value = this.data;
-                    command.Parameters.Add("@AddDate", OdbcType.NChar, 8).Value = str2;
-                    command.Parameters.Add("@AddTime", OdbcType.NChar, 6).Value = str3;
+                    command.Parameters.Add("@AddDate", OdbcType.NChar, 8).Value = addDate;
+                    command.Parameters.Add("@AddTime", OdbcType.NChar, 6).Value = addTime;
                     command.ExecuteNonQuery();
                 }
                 catch (Exception ex)
