@@ -33,14 +33,14 @@ namespace DockMLibrary.Local
                 {
                     DockLocalObject obj = this.GetDockObject(dr);
                     //with the same ProNo, must get the last processed event.
-                    var s = list.FirstOrDefault(item => item.ProNo == obj.ProNo);
-                    if (s == null)
+                    var existing = list.FirstOrDefault(item => item.ProNo == obj.ProNo);
+                    if (existing == null)
                     {
                         list.Add(obj);
                     }
-                    else if (this.lastRecord(s, obj))
+                    else if (this.lastRecord(existing, obj))
                     {
-                        list[list.IndexOf(s)] = obj;
+                        list[list.IndexOf(existing)] = obj;
                     }
                 }
             }

@@ -64,7 +64,7 @@ namespace DockMLibrary.MultiPartData
                 string[] strSubs = strName.Split(';');
                 if (strSubs.Length > 2)
                     filePara.FileName = strSubs[2].Split('=')[1].Replace("\"", "");
-                str = GetFilePara2(stream, boundary, filePara);
+                str = GetFileData(stream, boundary, filePara);
             }
 
             if (str == boundary)
@@ -107,12 +107,12 @@ namespace DockMLibrary.MultiPartData
                     filePara.FileName = strSubs[2].Split('=')[1].Replace("\"", "");
             }
             
-            str = GetFilePara2(stream, boundary, filePara);
+            str = GetFileData(stream, boundary, filePara);
 
             return str;
         }
         
-        private string GetFilePara2(Stream stream, string boundary, FilePara filePara)
+        private string GetFileData(Stream stream, string boundary, FilePara filePara)
         {
             string str = ReadLine(stream);
 
