@@ -268,7 +268,7 @@ namespace DockMLibrary
                     OdbcParameter item = new OdbcParameter();
                     item.ParameterName = "@pBatchNo";
                     item.OdbcType = OdbcType.Int;
-                    item.Size = 0x20;
+                    item.Size = 32;
                     item.Direction = ParameterDirection.Output;
                     item.Value = 0;
                     command.Parameters.Add(item);
@@ -318,7 +318,7 @@ namespace DockMLibrary
                     string addDate = now.ToString("yyyyMMdd");
                     string addTime = now.ToString("HHmmss");
                     command = new OdbcCommand("INSERT INTO MinovioMobile.dbo.SaveDockSql (TelNo, CtrlNo, DataType, Data, AddDate, AddTime) VALUES (?, ?, ?, ?, ?, ?)", conn);
-                    command.Parameters.Add("@TelNo", OdbcType.NChar, 0x10).Value = cellno;
+                    command.Parameters.Add("@TelNo", OdbcType.NChar, 16).Value = cellno;
                     command.Parameters.Add("@CtrlNo", OdbcType.NChar, 8).Value = ctrl;
                     command.Parameters.Add("@DataType", OdbcType.NChar, 1).Value = type;
                     command.Parameters.Add("@Data", OdbcType.NChar, 400).Value = data;
@@ -367,7 +367,7 @@ namespace DockMLibrary
                     string addDate = now.ToString("yyyyMMdd");
                     string addTime = now.ToString("HHmmss");
                     command = new OdbcCommand("INSERT INTO MinovioMobile.dbo.SaveDockErr (TelNo, CtrlNo, DataType, Data, AddDate, AddTime) VALUES (?, ?, ?, ?, ?, ?)", conn);
-                    command.Parameters.Add("@TelNo", OdbcType.NChar, 0x10).Value = cellno;
+                    command.Parameters.Add("@TelNo", OdbcType.NChar, 16).Value = cellno;
                     command.Parameters.Add("@CtrlNo", OdbcType.NChar, 8).Value = ctrl;
                     command.Parameters.Add("@DataType", OdbcType.NChar, 1).Value = type;
                     command.Parameters.Add("@Data", OdbcType.NChar, 400).Value = data;
@@ -409,13 +409,13 @@ namespace DockMLibrary
                     bUserInfo.Asset_ID = row["Asset_ID"].ToString();
                     bUserInfo.Dept_ID = row["Dept_ID"].ToString();
                     bUserInfo.Cust_ID = row["Cust_ID"].ToString();
-                    bUserInfo.Asset_AppName = row["Asset_AppName"].ToString().TrimEnd(new char[0]);
-                    bUserInfo.Asset_Phone = row["Asset_Phone"].ToString().TrimEnd(new char[0]);
+                    bUserInfo.Asset_AppName = row["Asset_AppName"].ToString().TrimEnd();
+                    bUserInfo.Asset_Phone = row["Asset_Phone"].ToString().TrimEnd();
                     try
                     {
                         if (row["Cust_As_Cstr"] != null)
                         {
-                            bUserInfo.Conn_String = row["Cust_As_Cstr"].ToString().TrimEnd(new char[0]);
+                            bUserInfo.Conn_String = row["Cust_As_Cstr"].ToString().TrimEnd();
                         }
                     }
                     catch (Exception ex)
@@ -426,7 +426,7 @@ namespace DockMLibrary
                     {
                         if (row["Cust_Cd_Mode"] != null)
                         {
-                            bUserInfo.Cust_Cd_Mode = row["Cust_Cd_Mode"].ToString().TrimEnd(new char[0]);
+                            bUserInfo.Cust_Cd_Mode = row["Cust_Cd_Mode"].ToString().TrimEnd();
                         }
                     }
                     catch (Exception ex)
@@ -972,7 +972,7 @@ namespace DockMLibrary
                     string addDate = now.ToString("yyyyMMdd");
                     string addTime = now.ToString("HHmmss");
                     command = new OdbcCommand("INSERT INTO MinovioMobile.dbo.SaveDockData (TelNo, Batch, DataType, Data, AddDate, AddTime) VALUES (?, ?, ?, ?, ?, ?)", conn);
-                    command.Parameters.Add("@TelNo", OdbcType.NChar, 0x10).Value = this.cellno;
+                    command.Parameters.Add("@TelNo", OdbcType.NChar, 16).Value = this.cellno;
                     command.Parameters.Add("@Batch", OdbcType.NChar, 8).Value = this.batch;
                     command.Parameters.Add("@DataType", OdbcType.NChar, 1).Value = this.type;
                     command.Parameters.Add("@Data", OdbcType.NChar, 400).Value = this.data;

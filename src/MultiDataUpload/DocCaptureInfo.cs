@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.Data;
 using System.Text;
 using System.Collections.Generic;
-using System.Security.Cryptography;
 
 using Encryption.Keys;
 
