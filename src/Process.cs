@@ -767,18 +767,14 @@ namespace DockMLibrary
 
         public string UploadDocImg(string token, string checksum, string note, string base64Image)
         {
-            string _Err = null;
             UploadImage image = new UploadImage(token, checksum, note, base64Image);
-            _Err = image.Upload();
-            return _Err;        
+            return image.Upload();
         }
 
         public string UploadDocImg2(string token, string checksum, string note, string base64Image)
         {
-            string _Err = null;
             UploadImage2 image = new UploadImage2(token, checksum, note, base64Image);
-            _Err = image.Upload();
-            return _Err;
+            return image.Upload();
         }
 
     }
