@@ -318,8 +318,6 @@ namespace DockMLibrary
             catch (Exception err)
             {
                 _Err = err.Message;
-                string strtemp = _Err;
-                if (_Err.Length > 400) strtemp = _Err.Substring(0, 400);
                 DockSaveError saveobj = new DockSaveError();
                 saveobj.Save(cellno, "0", "D", _Err);
                 _Err = "Error for updating detail info.";
@@ -369,8 +367,6 @@ namespace DockMLibrary
             catch (Exception err)
             {
                 _Err = err.Message;
-                string strtemp = _Err;
-                if (_Err.Length > 400) strtemp = _Err.Substring(0, 400);
                 DockSaveError saveobj = new DockSaveError();
                 saveobj.Save(cellno, "0", "R", _Err);
                 _Err = "Error for removing detail info.";
@@ -442,8 +438,6 @@ namespace DockMLibrary
             catch (Exception err)
             {
                 _Err = err.Message;
-                string strtemp = _Err;
-                if (_Err.Length > 400) strtemp = _Err.Substring(0, 400);
                 DockSaveError saveobj = new DockSaveError();
                 saveobj.Save(cellno, "0", "E", _Err);
                 _Err = "Error for updating exception info.";
@@ -494,8 +488,6 @@ namespace DockMLibrary
             catch (Exception err)
             {
                 _Err = err.Message;
-                string strtemp = _Err;
-                if (_Err.Length > 400) strtemp = _Err.Substring(0, 400);
                 DockSaveError saveobj = new DockSaveError();
                 saveobj.Save(cellno, "0", "E", _Err);
                 _Err = "Error for removing exception info.";
@@ -602,8 +594,6 @@ namespace DockMLibrary
             catch (Exception err)
             {
                 _Err = err.Message;
-                string strtemp = _Err;
-                if (_Err.Length > 400) strtemp = _Err.Substring(0, 400);
                 DockSaveError saveobj = new DockSaveError();
                 saveobj.Save(cellno, "0", "A", _Err);
                 Log.WriteLog(err.Message);
