@@ -148,27 +148,27 @@ namespace DockMLibrary
         private String GetInsertImgAsFileSql(String assetId, String strFn, int type, String note, int no)
         {
             String[] resNote = note.Split(new char[] { ';' }, 2);
-            String note1 = "";
-            String note2 = "";
+            String dcNote = "";
+            String dcUnit = "";
             if (resNote.Length == 1)
             {
-                note1 = "";
-                note2 = resNote[0];
+                dcNote = "";
+                dcUnit = resNote[0];
             }
             else if (resNote.Length == 2)
             {
-                note1 = resNote[1];
-                note2 = resNote[0];
+                dcNote = resNote[1];
+                dcUnit = resNote[0];
             }
 
             // append counter
-            if (no > 0) note1 = note1 + " " + no.ToString();
+            if (no > 0) dcNote = dcNote + " " + no.ToString();
 
-            if (note1.Length > 99) note1 = note1.Substring(0, 99);
-            if (note2.Length > 99) note2 = note2.Substring(0, 99);
+            if (dcNote.Length > 99) dcNote = dcNote.Substring(0, 99);
+            if (dcUnit.Length > 99) dcUnit = dcUnit.Substring(0, 99);
 
-            note1 = note1.Replace("'", "''");
-            note2 = note2.Replace("'", "''");
+            dcNote = dcNote.Replace("'", "''");
+            dcUnit = dcUnit.Replace("'", "''");
 
             StringBuilder sb = new StringBuilder(13);
             sb.Append("insert into brims.dbo.DocCapture (Asset_ID, DC_Date, DC_Type, DC_Url, DC_Note, DC_Unit) values ('");
@@ -180,9 +180,9 @@ namespace DockMLibrary
             sb.Append("', '");
             sb.Append(strFn);
             sb.Append("', '");
-            sb.Append(note1);
+            sb.Append(dcNote);
             sb.Append("', '");
-            sb.Append(note2);
+            sb.Append(dcUnit);
             sb.Append("')");
             return sb.ToString();
         }
@@ -268,24 +268,24 @@ namespace DockMLibrary
         private string GetCheckUploadedDataSql(String assetId, int type, String note)
         {
             String[] resNote = note.Split(new char[] { ';' }, 2);
-            String note1 = "";
-            String note2 = "";
+            String dcNote = "";
+            String dcUnit = "";
             if (resNote.Length == 1)
             {
-                note1 = "";
-                note2 = resNote[0];
+                dcNote = "";
+                dcUnit = resNote[0];
             }
             else if (resNote.Length == 2)
             {
-                note1 = resNote[1];
-                note2 = resNote[0];
+                dcNote = resNote[1];
+                dcUnit = resNote[0];
             }
 
-            if(note1.Length>99) note1 = note1.Substring(0, 99);
-            if(note2.Length>99) note2 = note2.Substring(0, 99);
+            if(dcNote.Length>99) dcNote = dcNote.Substring(0, 99);
+            if(dcUnit.Length>99) dcUnit = dcUnit.Substring(0, 99);
 
-            note1 = note1.Replace("'", "''");
-            note2 = note2.Replace("'", "''");
+            dcNote = dcNote.Replace("'", "''");
+            dcUnit = dcUnit.Replace("'", "''");
 
             StringBuilder sb = new StringBuilder(13);
             sb.Append("SELECT * FROM brims.dbo.DocCapture WHERE Asset_ID='");
@@ -293,9 +293,9 @@ namespace DockMLibrary
             sb.Append("' AND DC_Type='");
             sb.Append(type);
             sb.Append("' AND DC_Note LIKE '");
-            sb.Append(note1);
+            sb.Append(dcNote);
             sb.Append("%' AND DC_Unit='");
-            sb.Append(note2);
+            sb.Append(dcUnit);
             sb.Append("'");
             return sb.ToString();
         }
